@@ -1,0 +1,33 @@
+using PerkRingCore;
+
+namespace PerkRingUI;
+
+internal class SkillBranch
+{
+    
+
+    public SkillBranch(HeroClassSkillTree tree, Skill skill)
+    {
+        SkillTree   = tree;
+        BasicSkill    = skill;
+        // 0 when the class lists no probability for this skill.
+        Prob        = tree.HeroClass.SkillProbs.TryGetValue(skill, out int prob) ? prob : 0;
+        IsRacialSkill = skill.IsRacial;
+        // The `is` pattern binds tighter than &&, so the four types are tested first. ClassPerks
+        // count only when they list prerequisites for this class.
+        Perks       = tree.RefTableDB.GetEntries<Skill>()
+            .Where(x =>
+                x.SkillType is SkillType.Perk or SkillType.ClassPerk or SkillType.InactivePerk or SkillType.RacialPerk &&
+                x.BasicSkill == skill &&
+                (x.SkillType != SkillType.ClassPerk || x.SkillPrerequisites.ContainsKey(tree.HeroClass))).Select(x => new Perk(this, x)).ToHashSet();
+    }
+
+    public HeroClassSkillTree SkillTree { get; }
+    public Skill BasicSkill { get; }
+    public bool IsRacialSkill { get; }
+
+    public int Prob { get; }
+
+    public HashSet<Perk> Perks { get; }
+    
+}
