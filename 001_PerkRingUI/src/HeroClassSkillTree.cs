@@ -21,7 +21,7 @@ internal class HeroClassSkillTree
         // Only basic skills this class can roll, with a probability above zero, get a branch,
         // keyed by basic skill.
         SkillBranches = rtdb.GetEntries<Skill>()
-            .Where(x => x.SkillType is SkillType.Skill && HeroClass.SkillProbs.TryGetValue(x, out int prob) && prob > 0)
+            .Where(x => x.SkillType is SkillType.SKILLTYPE_SKILL && HeroClass.SkillProbs.TryGetValue(x, out int prob) && prob > 0)
             .Select(x => new SkillBranch(this, x))
             .ToDictionary(x => x.BasicSkill);
 
@@ -42,9 +42,9 @@ internal class HeroClassSkillTree
     /// </summary>
     public IEnumerable<Skill> GetDirectPrerequisites(Skill skill) => skill.SkillType switch
     {
-        SkillType.Skill or
-        SkillType.Perk or
-        SkillType.InactivePerk => Enumerable.Empty<Skill>(),
+        SkillType.SKILLTYPE_SKILL or
+        SkillType.SKILLTYPE_STANDART_PERK or
+        SkillType.SKILLTYPE_CLASS_PERK => Enumerable.Empty<Skill>(),
         _ => skill.SkillPrerequisites.TryGetValue(HeroClass, out var result)
             ? result
             : Enumerable.Empty<Skill>()

@@ -89,16 +89,16 @@ namespace PerkRingUI
             if (branch == null)
                 return;
 
-            var perks = branch.Perks.Where(x => x.Skill.SkillType != SkillType.Power).ToList();
+            var perks = branch.Perks.Where(x => x.Skill.SkillType != SkillType.SKILLTYPE_UINQUE_PERK).ToList();
             for (int i = 0; i < perks.Count; i++)
                 PutPictureOfSkill(perks[i].Skill, DistanceCoef_PerkRacial, (double)i / branch.Perks.Count);
 
-            var power = branch.Perks.FirstOrDefault(x => x.Skill.SkillType == SkillType.Power);
+            var power = branch.Perks.FirstOrDefault(x => x.Skill.SkillType == SkillType.SKILLTYPE_UINQUE_PERK);
             if (power != null)
                 PutPictureOfSkill(power.Skill, DistanceCoef_Unique, 0.0);
         }
 
-        void PutPictureOfSkill(Skill skill, double radius, double pos, Mastery mastery = Mastery.Novice)
+        void PutPictureOfSkill(Skill skill, double radius, double pos, Mastery mastery = Mastery.MASTERY_NONE)
         {
             Image image = new Image() { Source = App.CurrentApp.ImageCache.ConvertToBitmapImage(skill.Texture[(int)mastery]), Height = ImageSize, Width = ImageSize };
             PutImage(image, Transform(radius, pos));

@@ -17,9 +17,9 @@ internal class SkillBranch
         // count only when they list prerequisites for this class.
         Perks       = tree.RefTableDB.GetEntries<Skill>()
             .Where(x =>
-                x.SkillType is SkillType.Perk or SkillType.ClassPerk or SkillType.InactivePerk or SkillType.RacialPerk &&
+                x.SkillType is SkillType.SKILLTYPE_STANDART_PERK or SkillType.SKILLTYPE_SPECIAL_PERK or SkillType.SKILLTYPE_CLASS_PERK or SkillType.SKILLTYPE_UINQUE_PERK &&
                 x.BasicSkill == skill &&
-                (x.SkillType != SkillType.ClassPerk || x.SkillPrerequisites.ContainsKey(tree.HeroClass))).Select(x => new Perk(this, x)).ToHashSet();
+                (x.SkillType != SkillType.SKILLTYPE_SPECIAL_PERK || x.SkillPrerequisites.ContainsKey(tree.HeroClass))).Select(x => new Perk(this, x)).ToHashSet();
     }
 
     public HeroClassSkillTree SkillTree { get; }

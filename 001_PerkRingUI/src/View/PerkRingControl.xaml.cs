@@ -1,6 +1,4 @@
 using DynamicData;
-using PerkRing;
-using PerkRing.Heroes;
 using PerkRingCore;
 using PerkRingUI.ViewModel;
 using System;
@@ -225,15 +223,15 @@ namespace PerkRingUI.View
                 {
                     // The number of mastery icons is capped by Grandmaster and by the texture
                     // count, so a skill with fewer textures shows fewer icons.
-                    var maxLocalMastery = Math.Min((int)Mastery.Grandmaster, skillBranch.BasicSkill.Texture.Length);
-                    for (int localSkillMastery = (int)Mastery.Basic; localSkillMastery < maxLocalMastery; localSkillMastery++)
+                    var maxLocalMastery = Math.Min((int)Mastery.MASTERY_EXTRA_EXPERT, skillBranch.BasicSkill.Texture.Length);
+                    for (int localSkillMastery = (int)Mastery.MASTERY_BASIC; localSkillMastery < maxLocalMastery; localSkillMastery++)
                     {
                         // Icon m is centred at (m + 0.5) / (max + 1) of the branch slice.
                         var p = p1 + (localSkillMastery + 0.5) * (p2 - p1) / (maxLocalMastery + 1);
 
                         // 25.2 is 1.4 × ImageSize, so the backdrop disc is 3.6 px wider than the
                         // icon on each side. Higher masteries get a lighter backdrop.
-                        var e = new Ellipse() { Width = 25.2, Height = 25.2, Fill = new SolidColorBrush(GetSkillColor(skillBranch.BasicSkill, (int)Mastery.Grandmaster - localSkillMastery)) };
+                        var e = new Ellipse() { Width = 25.2, Height = 25.2, Fill = new SolidColorBrush(GetSkillColor(skillBranch.BasicSkill, (int)Mastery.MASTERY_EXTRA_EXPERT - localSkillMastery)) };
                         Put(e, Transform(new Polar(DistanceCoef_Skill, p)));
                         PutPictureOfSkill(skillBranch.BasicSkill, new Polar(DistanceCoef_Skill, p), (Mastery)localSkillMastery);
                     }
@@ -274,12 +272,12 @@ namespace PerkRingUI.View
             {
                 // Non-hero racial perks are spread evenly on the inner circle, starting at the
                 // top. Only the first hero-type perk is placed at the centre.
-                var perks = skillBranch.Perks.Where(x => x.Skill.SkillType != SkillType.Hero).ToList();
+                var perks = skillBranch.Perks.Where(x => x.Skill.SkillType != SkillType.SKILLTYPE_UINQUE_PERK).ToList();
                 for (int i = 0; i < perks.Count; i++)
                 {
                     PutPictureOfSkill(perks[i].Skill, new Polar(DistanceCoef_PerkRacial, (double)i / perks.Count));
                 }
-                var perk = skillBranch.Perks.FirstOrDefault(x => x.Skill.SkillType == SkillType.Hero);
+                var perk = skillBranch.Perks.FirstOrDefault(x => x.Skill.SkillType == SkillType.SKILLTYPE_UINQUE_PERK);
                 if (perk != null)
                 {
                     PutPictureOfSkill(perk.Skill, new Polar(0, 0));
@@ -304,7 +302,7 @@ namespace PerkRingUI.View
             }
         }
 
-        private Image CreateImage(Skill skill, Mastery mastery = Mastery.Basic)
+        private Image CreateImage(Skill skill, Mastery mastery = Mastery.MASTERY_BASIC)
         {
             // Every image must be created here. The mouse handlers cast DataContext to SkillVM,
             // and state updates only reach registered view models.
@@ -320,7 +318,7 @@ namespace PerkRingUI.View
         }
 
 
-        private void PutPictureOfSkill(Skill skill, Polar p, Mastery mastery = Mastery.Basic)
+        private void PutPictureOfSkill(Skill skill, Polar p, Mastery mastery = Mastery.MASTERY_BASIC)
         {
             var image = CreateImage(skill, mastery);
             Put(image, Transform(p));
@@ -401,7 +399,7 @@ namespace PerkRingUI.View
                     skillVM.ImageState = SkillImageState.HighlightDependants;
                 }
             }
-            if (skill.SkillType == SkillType.Basic)
+            if (skill.SkillType == SkillType.SKILLTYPE_SKILL)
             {
                 svm.ImageState = SkillImageState.Learned;
                 foreach (var skillVM in SkillVMs)
@@ -440,7 +438,7 @@ namespace PerkRingUI.View
             var build = SkillTreeBuild;
             if (build == null)
                 return;
-            if (data.Skill.SkillType == SkillType.Basic)
+            if (data.Skill.SkillType == SkillType.SKILLTYPE_SKILL)
             {
                 // Clicking an icon at or below the current mastery drops the mastery to one level
                 // below that icon. A higher icon raises the mastery to it.

@@ -1,4 +1,3 @@
-using PerkRing;
 using System.Windows;
 
 namespace PerkRingUI.ViewModel

@@ -1,0 +1,10 @@
+namespace PerkRingUI.ViewModel;
+
+public enum SkillImageState
+{
+    Normal,
+    NotLearned,
+    Learned,
+    HighlightPrerequisites,
+    HighlightDependants
+}
