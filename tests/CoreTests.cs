@@ -71,6 +71,18 @@ public class CoreLoadingTests
     }
 
     [Fact]
+    public void FileWithoutExtensionInADataFolderIsSkipped()
+    {
+        var game = Directory.CreateTempSubdirectory().FullName;
+        Directory.CreateDirectory(Path.Combine(game, "data"));
+        File.Copy(Path.Combine(StubGame.Path, "data", "data.pak"), Path.Combine(game, "data", "data.pak"));
+        File.WriteAllText(Path.Combine(game, "data", "readme"), "");
+
+        Assert.Equal("Рыцарь", new GameDataBase(game).GetTextResource("/Text/HeroClasses/Knight.txt"));
+        Directory.Delete(game, true);
+    }
+
+    [Fact]
     public void MaxMasteryAndRacialFollowSkillTypeAndClass()
     {
         Assert.Equal(Mastery.MASTERY_EXPERT, Skill("HERO_SKILL_OFFENCE").GetMaxMastery());

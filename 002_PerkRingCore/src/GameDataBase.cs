@@ -30,7 +30,7 @@ namespace PerkRingCore
                 .Where(x => Directory.Exists(Path.Combine(gameDirectoryPath, x.DirectoryName)))
                 .Select(x => Directory
                                 .GetFiles(Path.Combine(gameDirectoryPath, x.DirectoryName))
-                                .Where(filePath => Path.GetExtension(filePath).ToLower().Substring(1) == x.FileExtension.ToLower())
+                                .Where(filePath => Path.GetExtension(filePath).ToLower() == "." + x.FileExtension.ToLower())
                             )
                 .Aggregate(new List<string>(), (list, elements) =>
                 {

@@ -29,11 +29,12 @@ namespace PerkRingCore
             // The pixel buffer is pinned because the Bitmap reads straight from its address; the
             // stride is width * 4 bytes for 32-bit pixels.
             var rgba32handle = GCHandle.Alloc(rgba32buffer, GCHandleType.Pinned);
-            var rgba32bitmap = new Bitmap(width, height, width * 4, System.Drawing.Imaging.PixelFormat.Format32bppPArgb, rgba32handle.AddrOfPinnedObject());
+            using var rgba32bitmap = new Bitmap(width, height, width * 4, System.Drawing.Imaging.PixelFormat.Format32bppArgb, rgba32handle.AddrOfPinnedObject());
 
             // convert it to png
 
-            using MemoryStream msStaging = new MemoryStream();
+            // Left open: a Bitmap read from a stream needs it for the Bitmap's lifetime.
+            MemoryStream msStaging = new MemoryStream();
 
             rgba32bitmap.Save(msStaging, System.Drawing.Imaging.ImageFormat.Png);
             msStaging.Seek(0, SeekOrigin.Begin);
