@@ -38,7 +38,7 @@ public class BuildTests
             x => 1 + tree.GetAllPerkPrerequisites(x.Skill).Count(y => y.BasicSkill == x.Skill.BasicSkill));
         Assert.Equal(new Dictionary<string, int>
         {
-            ["HERO_SKILL_ARCHERY"] = 1, ["HERO_SKILL_BATTLE_FURY"] = 1, ["HERO_SKILL_TACTICS"] = 2, ["HERO_SKILL_FRENZY"] = 3
+            ["HERO_SKILL_ARCHERY"] = 1, ["HERO_SKILL_BATTLE_FURY"] = 2, ["HERO_SKILL_TACTICS"] = 2, ["HERO_SKILL_FRENZY"] = 3
         }, tiers);
     }
 

@@ -37,13 +37,12 @@ internal class HeroClassSkillTree
     }
 
     /// <summary>
-    /// Skill, Perk and InactivePerk never report prerequisites. Other types use this class's entry,
+    /// Skill and InactivePerk never report prerequisites. Other types use this class's entry,
     /// or an empty result if the class has none.
     /// </summary>
     public IEnumerable<Skill> GetDirectPrerequisites(Skill skill) => skill.SkillType switch
     {
         SkillType.SKILLTYPE_SKILL or
-        SkillType.SKILLTYPE_STANDART_PERK or
         SkillType.SKILLTYPE_CLASS_PERK => Enumerable.Empty<Skill>(),
         _ => skill.SkillPrerequisites.TryGetValue(HeroClass, out var result)
             ? result

@@ -91,7 +91,7 @@ namespace PerkRingUI
 
             var perks = branch.Perks.Where(x => x.Skill.SkillType != SkillType.SKILLTYPE_UINQUE_PERK).ToList();
             for (int i = 0; i < perks.Count; i++)
-                PutPictureOfSkill(perks[i].Skill, DistanceCoef_PerkRacial, (double)i / branch.Perks.Count);
+                PutPictureOfSkill(perks[i].Skill, DistanceCoef_PerkRacial, (double)i / perks.Count);
 
             var power = branch.Perks.FirstOrDefault(x => x.Skill.SkillType == SkillType.SKILLTYPE_UINQUE_PERK);
             if (power != null)
