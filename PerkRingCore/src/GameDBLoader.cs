@@ -1,5 +1,3 @@
-using System.Xml.XPath;
-
 namespace PerkRingCore
 {
     public class GameDBLoader

@@ -5,9 +5,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Security.AccessControl;
-using System.Xml.XPath;
 
 namespace PerkRingCore
 {
@@ -114,7 +111,7 @@ namespace PerkRingCore
             {
                 return RetrieveResource<TextResource>(resourcePath, relativeTo).Text;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "<invalid text ref>";
             }
@@ -134,12 +131,12 @@ namespace PerkRingCore
                 // A missing or empty DestName reference yields null rather than an error.
                 return imagePath != null && imagePath != ""
                     ? RetrieveResource<ImageResource>(imagePath, xdbRes).Image
-                    : (Image)null;
+                    : null;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure to load the descriptor or image is reported as a null image.
-                return (Image)null;
+                return null;
             }
         }
     }

@@ -3,7 +3,7 @@ using System;
 namespace PerkRingCore;
 
 /// <summary>
-/// Holds relevant information for a particular type of <see cref="RefRecord"/>.
+/// Holds relevant information for a particular type of <see cref="IRefTableObject"/>.
 /// </summary>
 internal record RefTableTemplate
 {

@@ -1,7 +1,5 @@
-using CSharpImageLibrary;
 using System;
 using System.IO;
-using System.Security.Cryptography.X509Certificates;
 using System.Text.RegularExpressions;
 
 namespace PerkRingCore
@@ -47,12 +45,10 @@ namespace PerkRingCore
 
             if(relativeTo != null)
             {
-                var currentResource = (IResource)relativeTo;
-
                 // Relative paths are joined to the directory of the referencing resource; a path
                 // starting with '/' stays absolute. An empty path throws here.
                 if(path[0] != '/')
-                    FilePath = Path.Combine(Path.GetDirectoryName(currentResource.Key.FilePath) ?? "", FilePath).Replace("\\", "/");
+                    FilePath = Path.Combine(Path.GetDirectoryName(relativeTo.Key.FilePath) ?? "", FilePath).Replace("\\", "/");
             }
 
             FilePath = FilePath.ToLower();
