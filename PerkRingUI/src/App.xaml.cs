@@ -6,7 +6,7 @@ namespace PerkRingUI
 {
     public partial class App : Application
     {
-        private const string Path = @"..";
+        private const string GamePath = @"..";
 
         public const string BuildFileExtension = ".xml";
 
@@ -27,7 +27,7 @@ namespace PerkRingUI
         {
             // Resolved on each call against the current working directory, so the result follows
             // any later directory change.
-            return System.IO.Path.GetFullPath(Path);
+            return System.IO.Path.GetFullPath(GamePath);
         }
 
         public static bool IsDirectoryValid(string path)

@@ -1,4 +1,3 @@
-using System.Collections;
 using PerkRingCore;
 
 namespace PerkRingUI;
@@ -37,7 +36,7 @@ internal class HeroClassSkillTree
     }
 
     /// <summary>
-    /// Skill and InactivePerk never report prerequisites. Other types use this class's entry,
+    /// Skills and class perks never report prerequisites. Other types use this class's entry,
     /// or an empty result if the class has none.
     /// </summary>
     public IEnumerable<Skill> GetDirectPrerequisites(Skill skill) => skill.SkillType switch
@@ -72,11 +71,11 @@ internal class HeroClassSkillTree
     public IEnumerable<Skill> GetAllDependants(Skill skill)
     {
         HashSet<Skill> set = new();
-        var            pre = GetDirectDependants(skill);
-        set.UnionWith(pre);
-        foreach (var prereq in pre)
+        var            dependants = GetDirectDependants(skill);
+        set.UnionWith(dependants);
+        foreach (var dependant in dependants)
         {
-            set.UnionWith(GetAllDependants(prereq));
+            set.UnionWith(GetAllDependants(dependant));
         }
 
         return set;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Microsoft.Win32;
 using PerkRingUI.ViewModel;
-using Path = System.IO.Path;
 
 namespace PerkRingUI;
 
@@ -41,7 +40,7 @@ public partial class MainWindow : Window
             loadingWindow.Dispatcher.BeginInvoke(() => { loadingWindow.ShowDialog(); });
             // Written on the UI thread and read after Invoke returns, since Invoke blocks this
             // worker until the callback finishes.
-            Exception? exError = null;
+            Exception? error = null;
             loadingWindow.Dispatcher.Invoke(() =>
             {
                 try
@@ -51,16 +50,16 @@ public partial class MainWindow : Window
                 }
                 catch (Exception ex)
                 {
-                    exError = ex;
+                    error = ex;
                 }
             }, DispatcherPriority.Background);
 
             // On failure the dialog is still open, so it is closed before the error is shown.
-            if (exError != null)
+            if (error != null)
                 loadingWindow.Dispatcher.Invoke(() =>
                 {
                     loadingWindow.Close();
-                    MessageBox.Show(this, exError.Message, "Error");
+                    MessageBox.Show(this, error.Message, "Error");
                     Close();
                 }, DispatcherPriority.Normal);
         });
@@ -99,7 +98,7 @@ public partial class MainWindow : Window
         if (ViewModel.SkillTreeBuild == null)
             return;
         App.CreateDefaultDirectories();
-        var sfd = new SaveFileDialog
+        var saveFileDialog = new SaveFileDialog
         {
             DefaultExt = App.BuildFileExtension,
             CheckPathExists = true,
@@ -107,10 +106,10 @@ public partial class MainWindow : Window
             Filter = App.FileFilter,
             InitialDirectory = App.DefaultBuildDirectory,
         };
-        if (sfd.ShowDialog(this) != true) return;
+        if (saveFileDialog.ShowDialog(this) != true) return;
         try
         {
-            ViewModel.SaveBuildToFile(sfd.FileName);
+            ViewModel.SaveBuildToFile(saveFileDialog.FileName);
         }
         catch (Exception ex)
         {

@@ -51,7 +51,7 @@ namespace PerkRingUI
 
                 // At most four textures are used, and indices 1 to count-1 are drawn. With count
                 // 4, masteries 1 to 3 sit at 1.5/5, 2.5/5 and 3.5/5 of the slice.
-                int count = Math.Min(4, skillBranch.BasicSkill.Texture.Length);
+                int count = Math.Min((int)Mastery.MASTERY_EXTRA_EXPERT, skillBranch.BasicSkill.Texture.Length);
                 
                 for (int mastery = 1; mastery < count; mastery++)
                 {
@@ -66,17 +66,17 @@ namespace PerkRingUI
                                       .GroupBy(x => 1 + this.HeroClassSkillTree.GetAllPerkPrerequisites(x.Skill).Count(y => y.BasicSkill == x.Skill.BasicSkill))
                                       .Where(x => x.Key >= 1 && x.Key <= 3))
                 {
-                    List<Perk> perks1 = group.ToList();
-                    if (perks1.Count == 0)
+                    List<Perk> perks = group.ToList();
+                    if (perks.Count == 0)
                         continue;
 
-                    double newStep = (q - p) / perks1.Count;
-                    for (int j = 0; j < perks1.Count; ++j)
+                    double step = (q - p) / perks.Count;
+                    for (int j = 0; j < perks.Count; ++j)
                     {
-                        Perk perk = perks1[j];
+                        Perk perk = perks[j];
                         // Each perk is centred in an equal share of the wedge. Three perks sit at
                         // 1/6, 1/2 and 5/6.
-                        double pos = p + newStep * 0.5 + newStep * j;
+                        double pos = p + step * 0.5 + step * j;
                         PutPictureOfSkill(perk.Skill, DistanceCoef[group.Key], pos);
                     }
                 }

@@ -42,9 +42,7 @@ public class SavedBuild
     {
         var      serializer = new XmlSerializer(typeof(SavedBuild));
         using var stream    = File.OpenRead(filePath);
-        SavedBuild defn = (SavedBuild)serializer.Deserialize(stream);
-
-        return defn;
+        return (SavedBuild)serializer.Deserialize(stream);
     }
 
 

@@ -13,7 +13,7 @@ internal class SkillBranch
         // 0 when the class lists no probability for this skill.
         Prob        = tree.HeroClass.SkillProbs.TryGetValue(skill, out int prob) ? prob : 0;
         IsRacialSkill = skill.IsRacial;
-        // The `is` pattern binds tighter than &&, so the four types are tested first. ClassPerks
+        // The `is` pattern binds tighter than &&, so the four types are tested first. Special perks
         // count only when they list prerequisites for this class.
         Perks       = tree.RefTableDB.GetEntries<Skill>()
             .Where(x =>

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
@@ -197,8 +196,8 @@ namespace PerkRingUI.View
                 return;
             // The racial branch is drawn above the ring and at its centre, so it is left out of
             // the sectors. The remaining branches follow DefaultOrder.
-            var SkillBranches = ClassSkillTree.SkillBranches.Select(x => x.Value).Where(x => x != ClassSkillTree.RacialSkillBranch).OrderBy(x => DefaultOrder.IndexOf(x.BasicSkill.TextID)).ToList();
-            DrawBranches(SkillBranches);
+            var skillBranches = ClassSkillTree.SkillBranches.Select(x => x.Value).Where(x => x != ClassSkillTree.RacialSkillBranch).OrderBy(x => DefaultOrder.IndexOf(x.BasicSkill.TextID)).ToList();
+            DrawBranches(skillBranches);
             DrawRacialSkill();
             DrawRacialPerks();
 
@@ -280,7 +279,7 @@ namespace PerkRingUI.View
                 var perk = skillBranch.Perks.FirstOrDefault(x => x.Skill.SkillType == SkillType.SKILLTYPE_UINQUE_PERK);
                 if (perk != null)
                 {
-                    PutPictureOfSkill(perk.Skill, new Polar(0, 0));
+                    PutPictureOfSkill(perk.Skill, new Polar(DistanceCoef_Unique, 0));
                 }
             }
         }
