@@ -212,12 +212,12 @@ namespace PerkRingUI.View
                 // to 0.333.
                 var p1 = (double)branchId / skillBranches.Count;
                 var p2 = (double)(branchId + 1) / skillBranches.Count;
-                for (int localSkillMastery = 0; localSkillMastery < 3; localSkillMastery++)
+                for (int band = 0; band < 3; band++)
                 {
                     // Bands run between the midpoints of neighbouring rings, for example 0.875 to
                     // 0.725 around perk tier 1 at 0.8. The outer band is the darkest (step 3) and
                     // the inner band the lightest.
-                    DrawSector(new Polar((DistanceCoef[localSkillMastery] + DistanceCoef[localSkillMastery + 1]) * 0.5, p1), new Polar((DistanceCoef[localSkillMastery + 1] + DistanceCoef[localSkillMastery + 2]) * 0.5, p2), new SolidColorBrush(GetSkillColor(skillBranch.BasicSkill, 3 - localSkillMastery)));
+                    DrawSector(new Polar((DistanceCoef[band] + DistanceCoef[band + 1]) * 0.5, p1), new Polar((DistanceCoef[band + 1] + DistanceCoef[band + 2]) * 0.5, p2), new SolidColorBrush(GetSkillColor(skillBranch.BasicSkill, 3 - band)));
                 }
                 {
                     // The number of mastery icons is capped by Grandmaster and by the texture
